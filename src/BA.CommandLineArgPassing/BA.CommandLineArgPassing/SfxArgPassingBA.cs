@@ -7,6 +7,8 @@ using Microsoft.Win32;
 
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
+[assembly: BootstrapperApplication(typeof(SfxArgPassingBA.SfxArgPassingBA))]
+
 namespace SfxArgPassingBA
 {
     public class SfxArgPassingBA : BootstrapperApplication
