@@ -34,11 +34,11 @@ namespace SfxArgPassingBA
                     }
                     else if (arglist[i].EndsWith("_ssw"))
                     {
-                        commandlineargs.Append(arglist[i].Substring(0, arglist[i].Length - 4) + " ");
+                        commandlineargs.AppendFormat(arglist[i].Contains(" ") ? "\"{0}\" " : "{0} ", arglist[i].Substring(0, arglist[i].Length - 4));
                     }
                     else
                     {
-                        commandlineargs.Append(arglist[i] + " ");
+                        commandlineargs.AppendFormat(arglist[i].Contains(" ") ? "\"{0}\" " : "{0} ", arglist[i]);
                     }
                 }
                 acceptedargs = commandlineargs.ToString();
