@@ -17,8 +17,8 @@ namespace SfxArgPassingBA
         {
             try
             {
-                int countBy1000 = 4000; // characters per argument
-                int countOKBy1000 = 32000; //total size of all accepted arguments counted together
+                int maxArgLength = 4000; // characters per argument
+                int maxTotalLength = 32000; //total size of all accepted arguments counted together
                 StringBuilder commandlineargs = new StringBuilder();
                 string[] arglist = Command.GetCommandLineArgs();
                 string acceptedargs;
@@ -27,7 +27,7 @@ namespace SfxArgPassingBA
 
                 for (int i = 0; i < (arglist).Length; ++i)
                 {
-                    if (arglist[i].Length > countBy1000)
+                    if (arglist[i].Length > maxArgLength)
                     {
                         Log(arglist[i] + " Error: Characters per argument exceeded. Input ignored");
 
@@ -42,7 +42,7 @@ namespace SfxArgPassingBA
                     }
                 }
                 acceptedargs = commandlineargs.ToString();
-                if (acceptedargs.Length > countOKBy1000) 
+                if (acceptedargs.Length > maxTotalLength) 
                 { 
                     Log("Error: Character limit exceeded");
                 }
