@@ -25,7 +25,7 @@ namespace SfxArgPassingBA
 
                 // Arguments ending in "_ssw" have that suffix removed before they are passed on.
 
-                for (int i = 0; i < (arglist).Length; ++i)
+                for (int i = 0; i < arglist.Length; ++i)
                 {
                     if (arglist[i].Length > maxArgLength)
                     {
